@@ -1,0 +1,86 @@
+// Stand-in for the Heyzap ads SDK: no ad network is reached. No ad is available unless the
+// environment variable HEYZAP_STUB_AD is "complete" or "incomplete" (or a test calls
+// HeyzapAds.SetStubAd); a shown ad then reports through the registered display listener.
+using System;
+
+namespace Heyzap
+{
+    public static class HeyzapAds
+    {
+        static readonly string s_setting = Environment.GetEnvironmentVariable("HEYZAP_STUB_AD");
+        internal static bool Available = s_setting == "complete" || s_setting == "incomplete";
+        internal static bool Completes = s_setting == "complete";
+
+        /// <summary>Makes an ad available or not, and says whether a rewarded one is watched to the end.</summary>
+        public static void SetStubAd(bool available, bool completes) { Available = available; Completes = completes; }
+
+        public static void Start(string publisherId, int options) => Console.Error.WriteLine("Heyzap: started, ads " + (Available ? "available" : "unavailable"));
+        public static void HideDebugLogs() { }
+        public static void HideThirdPartyDebugLogs() { }
+        public static void PauseExpensiveWork() { }
+        public static void ResumeExpensiveWork() { }
+
+        internal static void Report(Action<string, string> listener, string state)
+        {
+            Console.Error.WriteLine("Heyzap: " + state);
+            listener?.Invoke(state, "default");
+        }
+    }
+
+    public class HZIncentivizedAd
+    {
+        public delegate void AdDisplayListener(string state, string tag);
+        static AdDisplayListener s_listener;
+
+        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
+        public static void Fetch() { }
+        public static bool IsAvailable() => HeyzapAds.Available;
+
+        public static void Show()
+        {
+            Action<string, string> report = s_listener == null ? null : new Action<string, string>(s_listener);
+            if (!HeyzapAds.Available) { HeyzapAds.Report(report, "failed"); return; }
+            HeyzapAds.Report(report, "show");
+            HeyzapAds.Report(report, HeyzapAds.Completes ? "incentivized_result_complete" : "incentivized_result_incomplete");
+            HeyzapAds.Report(report, "hide");
+        }
+    }
+
+    public class HZInterstitialAd
+    {
+        public delegate void AdDisplayListener(string state, string tag);
+        static AdDisplayListener s_listener;
+
+        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
+        public static void Fetch() { }
+        public static bool IsAvailable() => HeyzapAds.Available;
+
+        public static void Show()
+        {
+            Action<string, string> report = s_listener == null ? null : new Action<string, string>(s_listener);
+            if (!HeyzapAds.Available) { HeyzapAds.Report(report, "failed"); return; }
+            HeyzapAds.Report(report, "show");
+            HeyzapAds.Report(report, "hide");
+        }
+    }
+
+    public class HZBannerShowOptions
+    {
+        public const string POSITION_TOP = "top";
+        public const string POSITION_BOTTOM = "bottom";
+        public string Position = POSITION_BOTTOM;
+    }
+
+    public class HZBannerAd
+    {
+        public delegate void AdDisplayListener(string state, string tag);
+        static AdDisplayListener s_listener;
+
+        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
+
+        public static void ShowWithOptions(HZBannerShowOptions options)
+        {
+            HeyzapAds.Report(s_listener == null ? null : new Action<string, string>(s_listener), HeyzapAds.Available ? "loaded" : "error");
+        }
+    }
+}
