@@ -175,7 +175,8 @@ namespace UnityEngine
                     if (method == null) continue;
                     var parameters = method.GetParameters();
                     object[] args = parameters.Length == 0 ? null
-                        : new[] { value == null ? null : Convert.ChangeType(value, parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+                        : new[] { value == null ? (parameters[0].HasDefaultValue ? parameters[0].DefaultValue : null)
+                            : Convert.ChangeType(value, parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
                     result = method.Invoke(mb, args);
                     if (result is IEnumerator routine) { mb.StartCoroutine(routine); result = null; }
                 }
