@@ -72,9 +72,9 @@ namespace Global
                         delta = 0.001f;
                     }
 
-                    // Each alive nail subtracts e^(distance × frequency), at least 1, so any nail
-                    // lowers the sum and raises the bar.
-                    sumEnergy -= Mathf.Exp(delta * m_frequency);
+                    // Each alive nail subtracts e^(-distance × frequency), at most 1, so a nail
+                    // lowers the sum and raises the bar most where it is nearest.
+                    sumEnergy -= Mathf.Exp(-delta * m_frequency);
                 }
 
                 scale.y = sumEnergy;

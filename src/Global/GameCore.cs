@@ -323,10 +323,11 @@ namespace Global
                     MenuManager.Instance.OnGameplayToGameOver(reason);
                 });
 
-                // Play time from this run is added to the saved total. The stopwatch is never
-                // reset, so Elapsed keeps growing across runs.
+                // Play time from this run is added to the saved total. The stopwatch is reset, so
+                // each run adds only its own time.
                 m_stopwatch.Stop();
                 TimeSpan timeUsed = m_stopwatch.Elapsed;
+                m_stopwatch.Reset();
 
                 PlayerData.TimePlaying = PlayerData.TimePlaying.Add(timeUsed);
                 PlayerData.SaveTimePlaying();

@@ -391,9 +391,7 @@ namespace Global {
 			if (comboLength <= m_defaultHit.Length) {
 				clip = m_defaultHit [comboLength - 1];
 			} else {
-				// Random.Range with ints excludes its upper bound, so Length − 1 never picks the
-				// last final-combo clip.
-				clip = m_finalComboHit [UnityEngine.Random.Range (0, m_finalComboHit.Length - 1)];
+				clip = m_finalComboHit [UnityEngine.Random.Range (0, m_finalComboHit.Length)];
 			}
 
 			m_hammerHitSource.PlayOneShot (clip);

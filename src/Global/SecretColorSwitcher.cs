@@ -40,8 +40,7 @@ namespace Global {
 
 		/// <summary>
 		/// A wrong star leaves progress as it is. Progress is lost only when 0.9 s pass without a
-		/// correct tap. The unlock fires on the tap after the last matched star, whichever star
-		/// that is.
+		/// correct tap. The unlock fires on the tap that matches the last star of the sequence.
 		/// </summary>
 		public void OnStarClick (int star)
 		{
@@ -50,9 +49,14 @@ namespace Global {
 			
 			int nextStar = m_unlockIndex + 1;
 
+			if (m_unlockSequence [nextStar] == star) {
+				m_unlockIndex = nextStar;
+				m_resetDelay = 0.9f;
+			}
+
 			// Flags and saving happen at once. The sound, button and effect wait 0.6 s so the last
 			// star's own feedback can play first.
-			if (nextStar >= m_unlockSequence.Length) {
+			if (m_unlockIndex + 1 >= m_unlockSequence.Length) {
 				LeanTween.delayedCall (0.6f, 
 					()=>{
 						SFXPlayer.Instance.PlayClipOnGenericSource (m_unlockSound);
@@ -64,11 +68,6 @@ namespace Global {
 				FirebaseAnalytics.LogEvent ("Unlocked_ColorSwitcher");
 
 				PlayerPrefs.SetInt ("UnlockedCSwitch", 1);
-			} else {
-				if (m_unlockSequence [nextStar] == star) {
-					m_unlockIndex = nextStar;
-					m_resetDelay = 0.9f;
-				}
 			}
 		}
 
