@@ -54,7 +54,7 @@ namespace Example
 
         /// <summary>Runs frames until a strike started now lands centrally on the next unplunged
         /// nail; false when no nail comes within the time given.</summary>
-        public bool Aim(float maxSeconds = 20)
+        public bool Aim(float maxSeconds = 10)
         {
             int framesToHit = 1;
             while (Scene.StrikeCurve.Evaluate(framesToHit * Engine.FrameTime) > Scene.NailHeadTop) framesToHit++;
