@@ -54,7 +54,7 @@ namespace Example
 
         /// <summary>Runs frames until a strike started now lands centrally on the next unplunged
         /// nail; false when no nail comes within the time given.</summary>
-        public bool Aim(float maxSeconds = 10)
+        public bool Aim(float maxSeconds = 6)
         {
             int framesToHit = 1;
             while (Scene.StrikeCurve.Evaluate(framesToHit * Engine.FrameTime) > Scene.NailHeadTop) framesToHit++;
@@ -84,9 +84,8 @@ namespace Example
         /// calls the method on its behaviours. The object is a scene name or a behaviour's type.</summary>
         public object Press(string target, string method, string argument = null)
         {
-            GameObject go = Scene.Has(target) ? Scene[target]
-                : Engine.Objects.FirstOrDefault(o => o.GetComponents<MonoBehaviour>().Any(b => b.GetType().Name == target));
-            if (go == null) throw new ArgumentException("no scene object or behaviour named " + target);
+            GameObject go = Engine.Objects.FirstOrDefault(o => o.GetComponents<MonoBehaviour>().Any(b => b.GetType().Name == target)) ?? Find(target);
+            if (!go.activeInHierarchy) throw new ArgumentException(target + " is inactive");
             if (!go.GetComponents<MonoBehaviour>().Any(b => b.GetType().GetMethod(method,
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null))
                 throw new ArgumentException(target + " has no method " + method);
@@ -94,9 +93,25 @@ namespace Example
             return go.SendMessage(method, arg);
         }
 
+        /// <summary>A scene name, a child by index or name after '/', or a clone's name (the first
+        /// active one).</summary>
+        GameObject Find(string path)
+        {
+            var parts = path.Split('/');
+            GameObject go = Scene.Has(parts[0]) ? Scene[parts[0]]
+                : Engine.Objects.Where(o => o.name == parts[0]).OrderBy(o => o.activeInHierarchy ? 0 : 1).FirstOrDefault();
+            foreach (var part in parts.Skip(1))
+            {
+                if (go == null) break;
+                go = int.TryParse(part, out int index) ? go.transform.GetChild(index).gameObject : go.transform.Find(part)?.gameObject;
+            }
+            return go ?? throw new ArgumentException("no scene object " + path);
+        }
+
         public string Show(string name)
         {
-            var go = Scene[name];
+            var go = Find(name);
+            if (!go) return name + ": destroyed";
             var parts = new List<string> { name + ":", go.activeInHierarchy ? "active" : "inactive" };
             var text = go.GetComponent<Text>();
             if (text != null) parts.Add("text \"" + text.text.Replace("\n", "\\n") + "\" colour " + text.color);
@@ -108,6 +123,8 @@ namespace Example
             if (sprite != null) parts.Add("sprite " + (sprite.sprite ? sprite.sprite.name : "none") + " colour " + sprite.color);
             var raw = go.GetComponent<RawImage>();
             if (raw != null) parts.Add("colour " + raw.color);
+            var legacy = go.GetComponent<Animation>();
+            if (legacy != null && legacy.isPlaying) parts.Add("playing");
             var animator = go.GetComponent<Animator>();
             if (animator != null && animator.currentState != null) parts.Add("state \"" + animator.currentState + "\"");
             parts.Add("at " + go.transform.position + " scale " + go.transform.localScale);

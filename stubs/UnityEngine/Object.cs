@@ -163,10 +163,12 @@ namespace UnityEngine
         }
 
         /// <summary>Calls the named method on every MonoBehaviour of this object, as Unity does for
-        /// button clicks, animation events and OnMouseDown. Returns the last result, if any.</summary>
+        /// button clicks, animation events and OnMouseDown; not sent to an inactive object.
+        /// Returns the last result, if any.</summary>
         public object SendMessage(string methodName, object value = null)
         {
             object result = null;
+            if (!activeInHierarchy) return null;
             foreach (var c in m_components.ToArray())
             {
                 if (c is MonoBehaviour mb && !mb.m_destroyed)
