@@ -36,13 +36,19 @@ namespace Game.Tests
         }
 
         /// <summary>Builds and wakes the scene, then lets the intro finish.</summary>
-        protected void Launch(int seed = 2)
+        protected void Launch(int seed = 2, bool finishIntro = true)
         {
             UnityEngine.Random.InitState(seed);
             Scene = Scene.Build();
             Host = new Host(Scene, TextWriter.Null, false);
             Engine.Load();
-            Host.Wait(0.5f);
+            if (finishIntro) Host.Wait(0.5f);
+        }
+
+        protected static void Save(string key, object value)
+        {
+            if (value is int i) PlayerPrefs.SetInt(key, i);
+            else PlayerPrefs.SetString(key, Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         protected T Get<T>(string name) where T : Component => Scene[name].GetComponent<T>();
@@ -55,6 +61,7 @@ namespace Game.Tests
         protected void StartAndPlay(int nails)
         {
             Host.Tap();
+            Host.Wait(0.2f);
             for (int i = 0; i < nails; i++)
             {
                 Assert.True(Host.Aim());
