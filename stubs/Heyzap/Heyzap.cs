@@ -2,6 +2,7 @@
 // environment variable HEYZAP_STUB_AD is "complete" or "incomplete" (or a test calls
 // HeyzapAds.SetStubAd); a shown ad then reports through the registered display listener.
 using System;
+using System.Collections.Generic;
 
 namespace Heyzap
 {
@@ -10,6 +11,9 @@ namespace Heyzap
         static readonly string s_setting = Environment.GetEnvironmentVariable("HEYZAP_STUB_AD");
         internal static bool Available = s_setting == "complete" || s_setting == "incomplete";
         internal static bool Completes = s_setting == "complete";
+
+        /// <summary>Every ad shown, "incentivized" or "interstitial", oldest first.</summary>
+        public static readonly List<string> Shown = new List<string>();
 
         /// <summary>Makes an ad available or not, and says whether a rewarded one is watched to the end.</summary>
         public static void SetStubAd(bool available, bool completes) { Available = available; Completes = completes; }
@@ -40,6 +44,7 @@ namespace Heyzap
         {
             Action<string, string> report = s_listener == null ? null : new Action<string, string>(s_listener);
             if (!HeyzapAds.Available) { HeyzapAds.Report(report, "failed"); return; }
+            HeyzapAds.Shown.Add("incentivized");
             HeyzapAds.Report(report, "show");
             HeyzapAds.Report(report, HeyzapAds.Completes ? "incentivized_result_complete" : "incentivized_result_incomplete");
             HeyzapAds.Report(report, "hide");
@@ -59,6 +64,7 @@ namespace Heyzap
         {
             Action<string, string> report = s_listener == null ? null : new Action<string, string>(s_listener);
             if (!HeyzapAds.Available) { HeyzapAds.Report(report, "failed"); return; }
+            HeyzapAds.Shown.Add("interstitial");
             HeyzapAds.Report(report, "show");
             HeyzapAds.Report(report, "hide");
         }

@@ -332,8 +332,8 @@ namespace Game.Tests
             Assert.True(Active("FreeGift"));
         }
 
-        [Fact]
-        public void RewardedGift()
+        /// <summary>The sixth play ends with an ad available and no gift due.</summary>
+        void PlayToTheRewardedOffer()
         {
             Heyzap.HeyzapAds.SetStubAd(true, true);
             Save("TimePlaying", TwentySeconds);
@@ -343,10 +343,28 @@ namespace Game.Tests
             Launch();
             PlayAndMiss();
             Assert.True(Active("RewardedGift"));
+        }
+
+        [Fact]
+        public void RewardedGift()
+        {
+            PlayToTheRewardedOffer();
 
             Host.Press("RewardedGift", "OnClicked");
+            Assert.Equal(new[] { "incentivized" }, Heyzap.HeyzapAds.Shown);
             Assert.Equal(20, PlayerData.CoinBalance);
             Assert.Equal(20, PlayerPrefs.GetInt("Balance"));
+        }
+
+        [Fact]
+        public void TurningTheRewardedOfferDownBringsAnInterstitialAtTheNextRestart()
+        {
+            PlayToTheRewardedOffer();
+
+            Host.Press("Game", "OnRestartClicked");
+            Host.Wait(0.5f);
+            Assert.Equal(new[] { "interstitial" }, Heyzap.HeyzapAds.Shown);
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace Game.Tests
         {
             Application.persistentDataPath = DataPath;
             Heyzap.HeyzapAds.SetStubAd(false, false);
+            Heyzap.HeyzapAds.Shown.Clear();
             PlayerData.CoinBalance = 0;
             PlayerData.ShowingBanner = false;
             GameCore.RejectedIncentivized = false;
