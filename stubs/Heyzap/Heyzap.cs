@@ -23,51 +23,40 @@ namespace Heyzap
         public static void HideThirdPartyDebugLogs() { }
         public static void PauseExpensiveWork() { }
         public static void ResumeExpensiveWork() { }
+    }
 
-        internal static void Report(Action<string, string> listener, string state)
+    /// <summary>What the three ad kinds share: a display listener per kind and the availability.</summary>
+    public class HZAd<TKind>
+    {
+        public delegate void AdDisplayListener(string state, string tag);
+        static AdDisplayListener s_listener;
+
+        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
+        public static void Fetch() { }
+        public static bool IsAvailable() => HeyzapAds.Available;
+
+        protected static void Report(string state)
         {
             Console.Error.WriteLine("Heyzap: " + state);
-            listener?.Invoke(state, "default");
+            s_listener?.Invoke(state, "default");
+        }
+
+        protected static void ShowAd(string kind, params string[] states)
+        {
+            if (!HeyzapAds.Available) { Report("failed"); return; }
+            HeyzapAds.Shown.Add(kind);
+            foreach (var state in states) Report(state);
         }
     }
 
-    public class HZIncentivizedAd
+    public class HZIncentivizedAd : HZAd<HZIncentivizedAd>
     {
-        public delegate void AdDisplayListener(string state, string tag);
-        static AdDisplayListener s_listener;
-
-        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
-        public static void Fetch() { }
-        public static bool IsAvailable() => HeyzapAds.Available;
-
-        public static void Show()
-        {
-            Action<string, string> report = s_listener == null ? null : new Action<string, string>(s_listener);
-            if (!HeyzapAds.Available) { HeyzapAds.Report(report, "failed"); return; }
-            HeyzapAds.Shown.Add("incentivized");
-            HeyzapAds.Report(report, "show");
-            HeyzapAds.Report(report, HeyzapAds.Completes ? "incentivized_result_complete" : "incentivized_result_incomplete");
-            HeyzapAds.Report(report, "hide");
-        }
+        public static void Show() => ShowAd("incentivized", "show", HeyzapAds.Completes ? "incentivized_result_complete" : "incentivized_result_incomplete", "hide");
     }
 
-    public class HZInterstitialAd
+    public class HZInterstitialAd : HZAd<HZInterstitialAd>
     {
-        public delegate void AdDisplayListener(string state, string tag);
-        static AdDisplayListener s_listener;
-
-        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
-        public static void Fetch() { }
-        public static bool IsAvailable() => HeyzapAds.Available;
-
-        public static void Show()
-        {
-            Action<string, string> report = s_listener == null ? null : new Action<string, string>(s_listener);
-            if (!HeyzapAds.Available) { HeyzapAds.Report(report, "failed"); return; }
-            HeyzapAds.Shown.Add("interstitial");
-            HeyzapAds.Report(report, "show");
-            HeyzapAds.Report(report, "hide");
-        }
+        public static void Show() => ShowAd("interstitial", "show", "hide");
     }
 
     public class HZBannerShowOptions
@@ -77,16 +66,8 @@ namespace Heyzap
         public string Position = POSITION_BOTTOM;
     }
 
-    public class HZBannerAd
+    public class HZBannerAd : HZAd<HZBannerAd>
     {
-        public delegate void AdDisplayListener(string state, string tag);
-        static AdDisplayListener s_listener;
-
-        public static void SetDisplayListener(AdDisplayListener listener) => s_listener = listener;
-
-        public static void ShowWithOptions(HZBannerShowOptions options)
-        {
-            HeyzapAds.Report(s_listener == null ? null : new Action<string, string>(s_listener), HeyzapAds.Available ? "loaded" : "error");
-        }
+        public static void ShowWithOptions(HZBannerShowOptions options) => Report(HeyzapAds.Available ? "loaded" : "error");
     }
 }
