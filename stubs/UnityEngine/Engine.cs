@@ -52,7 +52,6 @@ namespace UnityEngine
             Time.unscaledDeltaTime = FrameTime;
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.unscaledTime += FrameTime;
 
             foreach (var mb in s_behaviours.ToArray())
             {
@@ -99,7 +98,7 @@ namespace UnityEngine
             s_toDestroy.Clear();
             Loading = true;
             Time.timeScale = 1;
-            Time.time = Time.deltaTime = Time.unscaledTime = 0;
+            Time.time = Time.deltaTime = 0;
             Time.frameCount = 0;
             Input.mousePosition = Vector3.zero;
             Input.SetMouseButton(0, false);
@@ -400,7 +399,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1;
     }
@@ -476,8 +474,7 @@ namespace UnityEngine
                     var parts = line.Split(new[] { '\t' }, 3);
                     if (parts.Length < 3) continue;
                     string key = Unescape(parts[1]), text = Unescape(parts[2]);
-                    s_values[key] = parts[0] == "i" ? int.Parse(text, CultureInfo.InvariantCulture)
-                        : parts[0] == "f" ? (object)float.Parse(text, CultureInfo.InvariantCulture) : text;
+                    s_values[key] = parts[0] == "i" ? (object)int.Parse(text, CultureInfo.InvariantCulture) : text;
                 }
                 return s_values;
             }
@@ -489,12 +486,9 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) { Values[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Values[key] = value; Save(); }
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
 
         public static void Save()
@@ -503,7 +497,7 @@ namespace UnityEngine
             var text = new StringBuilder();
             foreach (var pair in s_values)
             {
-                string type = pair.Value is int ? "i" : pair.Value is float ? "f" : "s";
+                string type = pair.Value is int ? "i" : "s";
                 text.Append(type).Append('\t').Append(Escape(pair.Key)).Append('\t')
                     .Append(Escape(Convert.ToString(pair.Value, CultureInfo.InvariantCulture))).Append('\n');
             }

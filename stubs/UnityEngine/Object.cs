@@ -41,8 +41,6 @@ namespace UnityEngine
         /// <summary>Takes effect at the end of the frame, as in Unity.</summary>
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false, default, default);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Instantiate(original, null, true, position, rotation);
 
@@ -130,18 +128,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            T own = GetComponent<T>();
-            if (own != null) return own;
-            foreach (Transform child in transform)
-            {
-                T found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default(T);
-        }
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -185,15 +171,6 @@ namespace UnityEngine
             }
             return result;
         }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in Engine.Objects)
-            {
-                if (go.name == name && go.activeInHierarchy) return go;
-            }
-            return null;
-        }
     }
 
     public class Component : Object
@@ -204,7 +181,6 @@ namespace UnityEngine
         public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
         /// <summary>A copy for Instantiate; references are remapped by the engine afterwards.</summary>
@@ -245,7 +221,6 @@ namespace UnityEngine
         internal override void EngineDisable() => Engine.Call(this, "OnDisable");
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -284,17 +259,14 @@ namespace UnityEngine
 
         public Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
         public Vector3 localScale { get => m_localScale; set => m_localScale = value; }
+        public Vector3 localEulerAngles { set => m_localRotation = Quaternion.Euler(value); }
         public Quaternion localRotation { get => m_localRotation; set => m_localRotation = value; }
-        public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => m_localRotation = Quaternion.Euler(value); }
-        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 position
         {
             get => m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition);
             set => m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value);
         }
-
-        public Quaternion rotation => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
 
         public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
 
@@ -313,7 +285,6 @@ namespace UnityEngine
 
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
-        public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
 
         /// <summary>A direct child by name, or a path of names separated by '/'.</summary>
@@ -341,7 +312,7 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin, anchorMax = Vector2.one, sizeDelta;
+        public Vector2 anchorMin, anchorMax;
 
         /// <summary>The x and y of the local position; the anchors are not laid out.</summary>
         public Vector2 anchoredPosition

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_listeners.Add(call);
-        public void RemoveListener(UnityAction call) => m_listeners.Remove(call);
         public void Invoke() { foreach (var l in m_listeners.ToArray()) l(); }
     }
 }
@@ -21,7 +20,6 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; private set; }
         public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
         internal override void EngineEnable() => current = this;
     }
 }
@@ -51,7 +49,6 @@ namespace UnityEngine.UI
 
     public class Button : Behaviour
     {
-        public bool interactable = true;
         public Events.UnityEvent onClick = new Events.UnityEvent();
     }
 }
