@@ -507,7 +507,7 @@ namespace Game.Tests
                     Bonus.OfferFreeGift();
                     Assert.False(Active("FreeGift"));
                     Assert.True(Active("TimedGift") ^ Active("GemsToUnlock"));
-                    if (Active("GemsToUnlock")) gems++;
+                    if (Active("GemsToUnlock")) { gems++; Assert.Equal("20 / 200", Text("GemsToUnlockText")); }
                     Bonus.HideGifts();
                 }
                 return gems;
