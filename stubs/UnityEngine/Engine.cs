@@ -119,11 +119,7 @@ namespace UnityEngine
         static void Wake(Behaviour b)
         {
             if (!b.m_awake) { b.m_awake = true; b.EngineAwake(); }
-            if (b.enabled && !b.m_enabledCalled && !b.m_destroyed && b.gameObject.activeInHierarchy)
-            {
-                b.m_enabledCalled = true;
-                b.EngineEnable();
-            }
+            if (b.enabled && !b.m_destroyed && b.gameObject.activeInHierarchy) b.SendEnabled(true);
         }
 
         internal static void SetActive(GameObject go, bool value)
@@ -149,11 +145,7 @@ namespace UnityEngine
         {
             foreach (var c in go.m_components.ToArray())
             {
-                if (c is Behaviour b && b.m_enabledCalled)
-                {
-                    b.m_enabledCalled = false;
-                    b.EngineDisable();
-                }
+                if (c is Behaviour b) b.SendEnabled(false);
                 if (c is MonoBehaviour mb) StopCoroutines(mb);
             }
             foreach (Transform child in go.transform)
@@ -182,7 +174,7 @@ namespace UnityEngine
                 }
                 else if (obj is Component c)
                 {
-                    if (c is Behaviour b && b.m_enabledCalled) { b.m_enabledCalled = false; b.EngineDisable(); }
+                    if (c is Behaviour b) b.SendEnabled(false);
                     c.gameObject.m_components.Remove(c);
                     Forget(c);
                 }

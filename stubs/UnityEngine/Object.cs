@@ -199,10 +199,16 @@ namespace UnityEngine
             {
                 if (m_enabled == value) return;
                 m_enabled = value;
-                if (!m_awake || !gameObject.activeInHierarchy) return;
-                if (value && !m_enabledCalled) { m_enabledCalled = true; EngineEnable(); }
-                else if (!value && m_enabledCalled) { m_enabledCalled = false; EngineDisable(); }
+                if (m_awake && gameObject.activeInHierarchy) SendEnabled(value);
             }
+        }
+
+        /// <summary>Sends OnEnable or OnDisable once for each change of the enabled state.</summary>
+        internal void SendEnabled(bool value)
+        {
+            if (value == m_enabledCalled) return;
+            m_enabledCalled = value;
+            if (value) EngineEnable(); else EngineDisable();
         }
 
         public bool isActiveAndEnabled => m_enabledCalled && !m_destroyed;
