@@ -282,14 +282,19 @@ namespace Game.Tests
             PlayAndMiss();
             Assert.Equal("Falling", Get<Animator>("SecretCrate").currentState);
             Host.Wait(1f);
-            for (int i = 0; i < 4; i++) Host.Press("SecretCrate", "OnMouseDown");
+            for (int i = 0; i < 3; i++) Host.Press("SecretCrate", "OnMouseDown");
+            Assert.NotEqual("Opening", Get<Animator>("SecretCrate").currentState);
+            Assert.Equal(200, PlayerData.CoinBalance);
+            Host.Press("SecretCrate", "OnMouseDown");
 
+            Assert.Equal("Opening", Get<Animator>("SecretCrate").currentState);
             Assert.Equal(0, PlayerData.CoinBalance);
             Assert.Equal(1, PlayerPrefs.GetInt("CratesUnlocked"));
             int uid = new[] { 2, 3, 4 }.Single(u => PlayerPrefs.GetString("SkinUnlocked_" + u) == "True");
             Host.Wait(6f);
-            Assert.True(Active("RestartButton"));
+            Assert.True(Active("RestartButton") && Active("UnlockedItem"));
             Assert.Equal(0, PlayerPrefs.GetInt("Balance"));
+            Assert.Equal("0", Text("CoinLabel"));
             Host.Press("Game", "OnRestartClicked");
             Host.Wait(1f);
             Assert.Equal(uid, PlayerData.SelectedHammerUID);

@@ -419,28 +419,6 @@ namespace Game.Tests
         int Unlocked => ShopContainer.Instance.GetSkinArrayReference().Count(s => s.unlocked);
 
         [Fact]
-        public void TheFourthKickOpensTheCrateWithEnoughCoins()
-        {
-            PlayerData.CoinBalance = 200;
-            Launch();
-            PlayAndMiss();
-            Assert.True(Active("SecretCrate"));
-            for (int i = 0; i < 3; i++) Kick();
-            Assert.NotEqual("Opening", CrateState);
-            Assert.Equal(200, PlayerData.CoinBalance);
-            Assert.Equal(1, Unlocked);
-            Kick();
-            Assert.Equal("Opening", CrateState);
-            Assert.Equal(0, PlayerData.CoinBalance);
-            Assert.Equal(1, PlayerData.CratesUnlocked);
-            Assert.Equal(2, Unlocked);
-            Host.Wait(4f);
-            Assert.True(Active("UnlockedItem"));
-            Assert.Equal(0, PlayerPrefs.GetInt("Balance"));
-            Assert.Equal("0", Text("CoinLabel"));
-        }
-
-        [Fact]
         public void WithTooFewCoinsNeitherTheFourthNorLaterKicksOpenIt()
         {
             PlayerData.CoinBalance = 199;
