@@ -27,7 +27,7 @@ namespace Example
                 {
                     if (!host.Execute(line)) return 0;
                 }
-                catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is System.Collections.Generic.KeyNotFoundException)
+                catch (Exception e)
                 {
                     Console.WriteLine("error: " + e.Message);
                 }

@@ -300,17 +300,21 @@ namespace UnityEngine
         {
             MethodInfo method = FindMethod(mb.GetType(), name);
             if (method == null || method.GetParameters().Length != 0 || mb.m_destroyed) return;
-            object result;
+            if (Invoke(method, mb, null) is IEnumerator routine) mb.StartCoroutine(routine);
+        }
+
+        /// <summary>Invokes a script's method and hands on the script's own exception, unwrapped.</summary>
+        internal static object Invoke(MethodInfo method, MonoBehaviour mb, object[] args)
+        {
             try
             {
-                result = method.Invoke(mb, null);
+                return method.Invoke(mb, args);
             }
             catch (TargetInvocationException e)
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 throw;
             }
-            if (result is IEnumerator routine) mb.StartCoroutine(routine);
         }
 
         // ---- Coroutines ----

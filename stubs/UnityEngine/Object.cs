@@ -165,7 +165,7 @@ namespace UnityEngine
                     object[] args = parameters.Length == 0 ? null
                         : new[] { value == null ? (parameters[0].HasDefaultValue ? parameters[0].DefaultValue : null)
                             : Convert.ChangeType(value, parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
-                    result = method.Invoke(mb, args);
+                    result = Engine.Invoke(method, mb, args);
                     if (result is IEnumerator routine) { mb.StartCoroutine(routine); result = null; }
                 }
             }
