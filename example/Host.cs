@@ -86,8 +86,7 @@ namespace Example
         {
             GameObject go = Engine.Objects.FirstOrDefault(o => o.GetComponents<MonoBehaviour>().Any(b => b.GetType().Name == target)) ?? Find(target);
             if (!go.activeInHierarchy) throw new ArgumentException(target + " is inactive");
-            if (!go.GetComponents<MonoBehaviour>().Any(b => b.GetType().GetMethod(method,
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null))
+            if (!go.GetComponents<MonoBehaviour>().Any(b => Engine.FindMethod(b.GetType(), method) != null))
                 throw new ArgumentException(target + " has no method " + method);
             object arg = argument == null ? null : (object)double.Parse(argument, CultureInfo.InvariantCulture);
             return go.SendMessage(method, arg);

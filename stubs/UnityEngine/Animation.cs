@@ -44,14 +44,13 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+        internal readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
         internal readonly Dictionary<int, AnimationCurve> m_positionCurves = new Dictionary<int, AnimationCurve>();
 
         /// <summary>Seconds (settable here: the stand-in has no imported animation data).</summary>
         public float length;
         public WrapMode wrapMode;
 
-        public AnimationEvent[] events => m_events.ToArray();
         public void AddEvent(AnimationEvent e) { m_events.Add(e); m_events.Sort((a, b) => a.time.CompareTo(b.time)); }
 
         /// <summary>Only curves on the animated object's own localPosition ("localPosition.x/y/z").</summary>
@@ -119,7 +118,7 @@ namespace UnityEngine
             while (true)
             {
                 float upTo = loop ? end : Math.Min(end, m_clip.length);
-                foreach (var e in m_clip.events)
+                foreach (var e in m_clip.m_events)
                 {
                     if (e.time > m_firedUpTo && e.time <= upTo)
                     {
@@ -197,7 +196,7 @@ namespace UnityEngine
                 if (!s.enabled) continue;
                 float from = s.time;
                 s.time += deltaTime * s.speed;
-                foreach (var e in s.clip.events)
+                foreach (var e in s.clip.m_events)
                 {
                     if (e.time > from && e.time <= s.time) gameObject.SendMessage(e.functionName);
                 }

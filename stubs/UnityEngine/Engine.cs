@@ -27,7 +27,7 @@ namespace UnityEngine
         internal static readonly List<BoxCollider2D> s_colliders = new List<BoxCollider2D>();
         static readonly List<Routine> s_routines = new List<Routine>();
         static readonly List<Object> s_toDestroy = new List<Object>();
-        static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>While true (until Load), new objects and components are not woken.</summary>
         public static bool Loading { get; private set; } = true;
@@ -280,9 +280,11 @@ namespace UnityEngine
 
         // ---- Messages ----
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        /// <summary>The method a message of that name reaches on a behaviour of that type (at most
+        /// one parameter), or null.</summary>
+        public static MethodInfo FindMethod(Type type, string name)
         {
-            string key = type.FullName + "." + name;
+            var key = (type, name);
             if (s_methods.TryGetValue(key, out var found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {

@@ -51,7 +51,7 @@ namespace UnityEngine
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             var map = new Dictionary<Object, Object>();
-            GameObject copy = Engine.Clone(source, parent, place, position, rotation, map);
+            Engine.Clone(source, parent, place, position, rotation, map);
             return (T)map[original];
         }
     }
