@@ -38,7 +38,7 @@ namespace Global
             if (Social.localUser.authenticated)
             {
                 ILeaderboard combos = Social.CreateLeaderboard();
-                combos.id = m_gameCenterLongestComboID;
+                combos.id = m_googlePlayLongestComboID;
                 combos.timeScope = TimeScope.AllTime;
                 combos.userScope = UserScope.Global;
                 // Range 1..1 asks only for the top entry, which is used as the world record.
@@ -60,7 +60,7 @@ namespace Global
         public void ReportStoryProgress()
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
-            data.Add("STAGE_REACHED", PlayerData.RecentComboNails);
+            data.Add("STAGE_REACHED", PlayerData.MaxComboNails);
 
             Zapic.SubmitEvent(data);
 

@@ -26,6 +26,7 @@ public class MenuManager : MonoBehaviour
     private bool m_inStateTransition;
 
     private int m_comboWorldRecord;
+    private Color m_comboWorldRecordColor;
 
     [Serializable]
     private class MainMenu
@@ -261,6 +262,7 @@ public class MenuManager : MonoBehaviour
         m_strBuilder.Remove(0, m_strBuilder.Length);
         m_strBuilder.AppendFormat(SimpleLocalization.GetLocalized(SimpleLocalization.Phrase.WorldRecord), m_comboWorldRecord);
         m_settingsMenu.comboWorldRecordLabel.text = m_strBuilder.ToString();
+        m_settingsMenu.comboWorldRecordLabel.color = m_comboWorldRecordColor;
     }
 
     void Awake()
@@ -322,6 +324,7 @@ public class MenuManager : MonoBehaviour
         m_strBuilder2 = new StringBuilder(200, 200);
 
         m_settingsMenu.comboWorldRecordLabel.text = string.Empty;
+        m_comboWorldRecordColor = m_settingsMenu.comboWorldRecordLabel.color;
 
         m_gameOverMenu.transition.gameObject.SetActive(true);
         // A tint of 212/255 in red gives a light cyan for the intro transition. The transition is
@@ -510,6 +513,10 @@ public class MenuManager : MonoBehaviour
         bool skipMenu = false;
 
         bool offeringPurchase = false;
+        // Each game over makes its own offers: the last run's gift or crate no longer holds back
+        // the highlights.
+        m_offeringGift = false;
+        m_offeringPurchase = false;
 
         PlayerData.TimesPlayedDuringSession++;
 
@@ -779,7 +786,7 @@ public class MenuManager : MonoBehaviour
         m_settingsMenu.settingsUIDynamic.SetActive(true);
         m_mainMenu.scoreCounter.SetActive(false);
         // A record of 0 means none has been received. The label is then made fully transparent
-        // instead of showing a zero record.
+        // instead of showing a zero record, until SetComboWorldRecord gives it its colour back.
         if (m_comboWorldRecord == 0)
             m_settingsMenu.comboWorldRecordLabel.color = new Color(0.0f, 0.0f, 0.0f, 0.0f);
 

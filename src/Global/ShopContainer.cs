@@ -31,6 +31,7 @@ namespace Global
 
         [SerializeField] RectTransform m_sunbornFx;
         private Image m_sunbornFxImage;
+        private Vector3 m_sunbornFxScale;
 
         private bool m_sunbornUnlocked;
 
@@ -267,6 +268,7 @@ namespace Global
         void Init () {
 
             m_sunbornFxImage = m_sunbornFx.GetComponent<Image>();
+            m_sunbornFxScale = m_sunbornFx.localScale;
             m_sunbornParticlesObj = m_sunbornParticles.gameObject;
             m_sunbornParticleSystem = m_sunbornParticlesObj.GetComponent<ParticleSystem>();
 
@@ -387,6 +389,8 @@ namespace Global
             if (!m_initialized) Init();
 
             m_sunbornParticles.localScale = new Vector3(9.036781f, 9.036781f, 9.036781f);
+            // HideAllItems shrinks the effect to zero.
+            m_sunbornFx.localScale = m_sunbornFxScale;
 
             var emission = m_sunbornParticleSystem.emission;
             emission.enabled = true;
@@ -451,7 +455,7 @@ namespace Global
                 Vector2 imagePosition = m_imageTransforms[i].anchoredPosition;
                 imagePosition.x = m_itemDistance * m_imageSkinIndices[i] - m_scrollValue;
                 m_imageTransforms[i].anchoredPosition = imagePosition;
-                m_sunbornFx.anchoredPosition = imagePosition;
+                if (isSunborn) m_sunbornFx.anchoredPosition = imagePosition;
 
                 // This is 0 at the centre and reaches 1 at half an item distance. For example,
                 // with an item distance of 50, x = 25 gives 1, and the alpha floor of 0.2 applies.
@@ -512,6 +516,7 @@ namespace Global
                 // unlocked, because the locked branch returns above.
                 PlayerData.SelectedHammerUID = m_skins[m_selectedSkin].uid;
                 PlayerData.SaveSelectedHammerUID();
+                m_usingSunborn = m_skins[m_selectedSkin].uid == SunbornUID;
             }
         }
 

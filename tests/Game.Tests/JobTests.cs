@@ -186,6 +186,7 @@ namespace Game.Tests
         public void Shop()
         {
             Save("SkinUnlocked_2", "True");
+            Save("SkinUnlocked_4", "True");
             Launch();
             Host.Press("Game", "OnMainMenuToShop");
             Host.Wait(0.5f);
@@ -206,6 +207,20 @@ namespace Game.Tests
             Host.Press("Game", "OnShopToMainMenu");
             Host.Wait(0.4f);
             Assert.Equal(GameCore.GameState.MainMenu, GameCore.Instance.GetState());
+
+            // The Sunborn, won and applied: its effect shows again on its own slot, and using
+            // another skin ends its use.
+            ShopContainer.Instance.UnlockSunborn();
+            ShopContainer.Instance.SelectSkin(100);
+            Host.Press("Game", "OnMainMenuToShop");
+            Host.Wait(0.5f);
+            var fx = (RectTransform)Scene["SunbornFx"].transform;
+            Assert.Equal(Get<Image>("ShopSlot2").rectTransform.anchoredPosition, fx.anchoredPosition);
+            Assert.Equal(Vector3.one, fx.localScale);
+            Swipe(-80);
+            Assert.Equal("hammer Steel", Get<SpriteRenderer>("Hammer").sprite.name);
+            Host.Press("Shop", "OnUseButtonDown");
+            Assert.False(ShopContainer.Instance.IsUsingSunborn());
         }
 
         [Fact]
@@ -278,6 +293,7 @@ namespace Game.Tests
         public void SecretCrate()
         {
             Save("Balance", 200);
+            Save("BestScore", 2);
             Launch();
             PlayAndMiss();
             Assert.Equal("Falling", Get<Animator>("SecretCrate").currentState);
@@ -298,6 +314,12 @@ namespace Game.Tests
             Host.Press("Game", "OnRestartClicked");
             Host.Wait(1f);
             Assert.Equal(uid, PlayerData.SelectedHammerUID);
+
+            // The next game over offers nothing and beats the record: the share button is highlighted.
+            Host.Wait(0.5f);
+            PlayAndMiss(2);
+            Host.Wait(1f);
+            Assert.Equal("Share Highlight", Get<Animator>("GameOverMenu").currentState);
         }
 
         [Fact]
@@ -394,10 +416,11 @@ namespace Game.Tests
         [Fact]
         public void LeaderboardsAndAchievements()
         {
+            Save("MaxComboNails", 6);
             Launch();
             PlayAndMiss(1);
             var submitted = Zapic.SubmittedEvents.SelectMany(e => e).ToDictionary(p => p.Key, p => p.Value);
-            Assert.Equal(1, submitted["STAGE_REACHED"]);
+            Assert.Equal(6, submitted["STAGE_REACHED"]);
             Assert.Equal(3, submitted["SCORE"]);
             Assert.Equal(2, submitted["COMBO_LENGTH"]);
 
