@@ -31,6 +31,12 @@ namespace Global
             GameColor.AddOnColorChangedListener(UpdateColor);
             UpdateColor();
         }
+
+        void OnDestroy()
+        {
+            // A destroyed button must not be coloured at the next theme change.
+            GameColor.RemoveOnColorChangedListener(UpdateColor);
+        }
     }
 
 }

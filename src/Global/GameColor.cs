@@ -41,6 +41,11 @@ namespace Global
             Instance.m_onColorChange.AddListener(callback);
         }
 
+        public static void RemoveOnColorChangedListener(UnityAction callback)
+        {
+            Instance.m_onColorChange.RemoveListener(callback);
+        }
+
         public static void ChangeColorToRandom()
         {
             // Wraps to the start of the shuffled order after the last theme.

@@ -22,5 +22,10 @@ namespace Global
             GameColor.AddOnColorChangedListener(UpdateColor);
             UpdateColor();
         }
+
+        void OnDestroy()
+        {
+            GameColor.RemoveOnColorChangedListener(UpdateColor);
+        }
     }
 }

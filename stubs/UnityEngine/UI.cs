@@ -10,6 +10,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_listeners.Add(call);
+        public void RemoveListener(UnityAction call) => m_listeners.Remove(call);
         public void Invoke() { foreach (var l in m_listeners.ToArray()) l(); }
     }
 }
