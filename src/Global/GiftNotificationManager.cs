@@ -190,7 +190,8 @@ namespace Global
             // The id should appear during 12h to 22h
             if (localTime.Hour > 22 || localTime.Hour < 12)
             {
-                localTime = localTime.AddDays(1);
+                // After 22h the next noon is tomorrow's; before 12h it is today's.
+                if (localTime.Hour > 22) localTime = localTime.AddDays(1);
 
                 // Skip to 12h00m00s
                 int hoursTillNoon = 12 - localTime.Hour;

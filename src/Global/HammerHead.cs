@@ -80,11 +80,12 @@ namespace Global
             m_right.offset = new Vector3(m_width * 0.5f, 0f, 0f);
             m_central.central = true;
 
-            // Sets position once so that LateUpdate can copy it into prevPosition before the first
-            // raycast.
+            // Sets position once and copies it into prevPosition, so the first raycast starts at
+            // the hammer and not at the origin.
             UpdatePointVelocity(m_left);
             UpdatePointVelocity(m_right);
             UpdatePointVelocity(m_central);
+            LateUpdate();
 
             // Each mask assumes its named layer exists. A missing layer gives -1, and shifting by
             // -1 does not give a usable mask.
