@@ -13,7 +13,7 @@ public class bubbleEmitter : MonoBehaviour {
 	/// Rigidbody2D.
 	/// </summary>
 	IEnumerator emit(){
-		GameObject newBubble=(GameObject)Instantiate(bubble,transform.position,Quaternion.identity);
+		GameObject newBubble=Instantiate(bubble,transform.position,Quaternion.identity);
 		if(side){
 			// Side picks the horizontal direction, with a speed of 2 to 5. The downward speed is
 			// between 0.1 and 10.

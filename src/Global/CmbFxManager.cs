@@ -73,7 +73,7 @@ namespace Global
             //Creates the pool of CmbFx objects
             for (int i = 0; i < m_fxPoolCapacity; i++)
             {
-                var go = GameObject.Instantiate(m_fxPrefab, zero, Quaternion.identity) as GameObject;
+                var go = GameObject.Instantiate(m_fxPrefab, zero, Quaternion.identity);
                 go.gameObject.SetActive(false);
                 m_fxDead.Add(go.GetComponent<CmbFx>());
             }
