@@ -85,7 +85,7 @@ namespace Global
         {
             // The initial capacity of 8 fits "HH:MM:SS" exactly. AppendFormat throws if the text
             // would pass the maximum of 20.
-            m_strBuilder = new System.Text.StringBuilder(8, 5 * 4);
+            m_strBuilder = new System.Text.StringBuilder(8, 20);
             m_text = this.GetComponent<UnityEngine.UI.Text>();
             m_text.text = "00:00:00";
         }

@@ -745,7 +745,7 @@ public class MenuManager : MonoBehaviour
             m_gameOverMenu.unlockPlanksFX.Clear();
 
             m_mainMenu.animator.gameObject.SetActive(true);
-            m_mainMenu.animator.Play("Default", 0, 00.0f);
+            m_mainMenu.animator.Play("Default", 0, 0.0f);
 
             m_gameOverMenu.gameOverUI.SetActive(false);
             m_gameOverMenu.secretCrate.gameObject.SetActive(false);
