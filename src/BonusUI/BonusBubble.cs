@@ -150,8 +150,6 @@ namespace BonusUI
 
                     //Set the monitor text
                     m_text.text = m_strBuilder.ToString();
-
-                    currentValue = currentValue;
                 }
             };
 
