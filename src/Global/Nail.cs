@@ -256,7 +256,7 @@ namespace Global
 
 			// Speed is in units per 1/60 s, and this factor is 1 at 60 fps. For example, speed
 			// 0.125 moves 7.5 units/s at any frame rate.
-			float deltaTimeInversed60 = Time.deltaTime * 60f;
+			float deltaTimeDynamic = Time.deltaTime * 60f;
 			
 			m_timeAlive += Time.deltaTime;
 			
@@ -276,7 +276,7 @@ namespace Global
 					// 0.125: -0.95 + 1 * 7.5 = 6.55.
 					float distanceWhereWeStop = -0.95f + (m_lastRemainder * (Mathf.Abs(speed) * 60f));
 
-					pos.x -= speed * deltaTimeInversed60;
+					pos.x -= speed * deltaTimeDynamic;
 					
 					// If the nail is ahead of that point, it is pulled back with a factor of 0.5
 					// per frame at 60 fps, so it lands on the loop boundary.
@@ -287,12 +287,12 @@ namespace Global
 				}
 				else
 				{
-					pos.x -= speed * deltaTimeInversed60;
+					pos.x -= speed * deltaTimeDynamic;
 				}
 			}
 			else
 			{
-				pos.x -= speed * deltaTimeInversed60;
+				pos.x -= speed * deltaTimeDynamic;
 			}
 			
 			m_transform.position = pos;
