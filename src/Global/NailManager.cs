@@ -336,7 +336,7 @@ namespace Global
 		{
 			// The count is captured first because KillNail shrinks the list, so index 0 is always
 			// the next live nail.
-			for (int i = m_nailsAlive.Count, j = 0; j < i; j++)
+			for (int count = m_nailsAlive.Count, j = 0; j < count; j++)
 			{
 				this.KillNail(m_nailsAlive[0]);
 			}
@@ -421,8 +421,6 @@ namespace Global
 		
 		private void Start()
 		{
-			m_optimized = true;
-			
 			m_optimized = true;
 			
 			m_aberrationFilter.enabled = false;
