@@ -149,8 +149,7 @@ namespace Global
             {
                 // The stored value is a DateTime.ToBinary string, so FromBinary keeps the UTC
                 // kind. A non-numeric stored string throws here.
-                long temp = Convert.ToInt64(PlayerPrefs.GetString("GNM-CollectUTC"));
-                m_collectDate = DateTime.FromBinary(temp);
+                m_collectDate = DateTime.FromBinary(Convert.ToInt64(PlayerPrefs.GetString("GNM-CollectUTC")));
 
                 // Verify if a notification should be sent
                 if (m_collectDate > DateTime.UtcNow && HasPermission())

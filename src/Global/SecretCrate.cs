@@ -49,9 +49,7 @@ namespace Global {
 
 		public static int GetCurrentCost ()
 		{
-			int cost = 200;
-
-			return cost;
+			return 200;
 		}
 
 		public static bool CanPurchaseOne ()
